@@ -705,8 +705,8 @@ namespace YTDDownloader
                 {
                     // Example: time=00:01:30.00 against a 300-second duration gives 30%. The
                     // result is kept within 0 to 100.
-                    double progress = (currentTime.TotalSeconds / item.DurationSeconds) * 100.0;
-                    item.Progress = Math.Min(100, Math.Max(0, progress));
+                    double conversionProgress = (currentTime.TotalSeconds / item.DurationSeconds) * 100.0;
+                    item.Progress = Math.Min(100, Math.Max(0, conversionProgress));
                     item.Status = DownloadStatus.Converting;
                 }
 
