@@ -52,7 +52,7 @@ namespace YTDDownloader
         private static readonly string SettingsPath = Path.Combine(AppPaths.AppDataPath, "settings.json");
 
         public const string DefaultFormatValue = "mp4 720p";
-        private static readonly HashSet<string> ValidFormats = new HashSet<string>(StringComparer.Ordinal)
+        public static readonly HashSet<string> ValidFormats = new HashSet<string>(StringComparer.Ordinal)
         {
             "mp4 240p",
             "mp4 360p",
