@@ -485,8 +485,8 @@ namespace YTDDownloader
 
         /// <summary>
         /// Downloads into a random temp name, then moves the result to the downloads folder under
-        /// the sanitized title. Cancel and failure both land in the catch block, and
-        /// _canceledDownloads decides which status is shown.
+        /// the sanitized title. Cancel, pause and failure all land in the catch block, where
+        /// _canceledDownloads and a Paused status decide which status is shown.
         /// </summary>
         public async Task StartDownloadAsync(DownloadItem item)
         {
@@ -533,7 +533,7 @@ namespace YTDDownloader
                     if (!string.IsNullOrEmpty(e.Data))
                     {
                         ParseDownloadProgress(item, e.Data);
-                        LogAction?.Invoke($"OUTPUT: ", e.Data);
+                        LogAction?.Invoke($"OUTPUT: {e.Data}", "INFO");
                     }
                 };
 
@@ -544,7 +544,7 @@ namespace YTDDownloader
                         // Progress is read from stderr as well, because the ffmpeg -stats output
                         // requested in the command arrives there.
                         ParseDownloadProgress(item, e.Data);
-                        LogAction?.Invoke($"ERROR: ", e.Data);
+                        LogAction?.Invoke($"ERROR: {e.Data}", "INFO");
                     }
                 };
 
@@ -606,6 +606,9 @@ namespace YTDDownloader
             {
                 // Remove both checks and clears the mark, so a cancel is reported exactly once.
                 bool wasCanceled = _canceledDownloads.Remove(item);
+                // A pause kills the process on purpose, so a paused item is no failure.
+                if (!wasCanceled && item.Status == DownloadStatus.Paused)
+                    return;
                 LogAction?.Invoke(wasCanceled ? $"Download canceled: {item.Title}" : $"Download failed for {item.Title}: {ex.Message}",
                                   wasCanceled ? "INFO" : "ERROR");
                 Application.Current.Dispatcher.Invoke(() =>
@@ -672,13 +675,13 @@ namespace YTDDownloader
         /// <summary>
         /// Runs for every output line, on the UI thread. One line can match several patterns, so
         /// later steps can overwrite status and progress set by earlier ones. Lines that arrive
-        /// after a cancel are ignored.
+        /// after a cancel or a pause are ignored.
         /// </summary>
         private void ParseDownloadProgress(DownloadItem item, string line)
         {
             Application.Current.Dispatcher.Invoke(() =>
             {
-                if (item.Status == DownloadStatus.Canceled)
+                if (item.Status == DownloadStatus.Canceled || item.Status == DownloadStatus.Paused)
                     return;
 
                 // 1️⃣ Extract Duration (prefer FFmpeg total duration)
@@ -785,9 +788,8 @@ namespace YTDDownloader
         }
 
         /// <summary>
-        /// Pause only kills the process, and partial files stay in the temp folder. It does not
-        /// mark the item canceled, so the exit is reported through the Failed branch of
-        /// StartDownloadAsync.
+        /// Pause only kills the process, and partial files stay in the temp folder. The item stays
+        /// Paused: later output lines are ignored, and StartDownloadAsync's catch leaves it as it is.
         /// </summary>
         public void PauseDownload(DownloadItem item)
         {
