@@ -1,3 +1,4 @@
+using System;
 using System.Windows;
 
 namespace YTDDownloader
@@ -12,7 +13,14 @@ namespace YTDDownloader
         {
             base.OnStartup(e);
             AppSettings.Load();
-            AppPaths.RefreshDownloadsPath();
+            try
+            {
+                AppPaths.RefreshDownloadsPath();
+            }
+            catch (Exception ex)
+            {
+                MessageBox.Show(ex.Message);
+            }
             new MainWindow().Show();
         }
     }

@@ -77,7 +77,7 @@ namespace YTDDownloader
             settings.WindowTop = bounds.Top;
             settings.WindowWidth = bounds.Width;
             settings.WindowHeight = bounds.Height;
-            settings.WindowState = WindowState;
+            settings.WindowState = WindowState == WindowState.Minimized ? WindowState.Normal : WindowState;
             settings.LastSelectedTab = (string)((TabItem)Tabs.SelectedItem).Tag;
             AppSettings.Save();
         }

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Runtime.InteropServices;
@@ -733,7 +734,7 @@ namespace YTDDownloader
                 var progressPattern = @"\[download\]\s+(\d+\.?\d*)%";
                 var match = Regex.Match(line, progressPattern);
 
-                if (match.Success && double.TryParse(match.Groups[1].Value, out var progress))
+                if (match.Success && double.TryParse(match.Groups[1].Value, NumberStyles.Float, CultureInfo.InvariantCulture, out var progress))
                 {
                     item.Progress = Math.Min(100, Math.Max(0, progress));
                     item.Status = DownloadStatus.Downloading;
