@@ -116,6 +116,7 @@ namespace YTDDownloader
                 OnPropertyChanged(nameof(IsDownloading));
                 OnPropertyChanged(nameof(IsCompleted));
                 OnPropertyChanged(nameof(CanChangeFormat));
+                OnPropertyChanged(nameof(ProgressText));
             }
         }
 

@@ -513,7 +513,7 @@ namespace YTDDownloader
                 LogAction?.Invoke($"yt-dlp command prepared for {item.Title}", "INFO");
 
                 // Start process
-                var process = new Process
+                using var process = new Process
                 {
                     StartInfo = new ProcessStartInfo
                     {
@@ -605,6 +605,9 @@ namespace YTDDownloader
             }
             catch (Exception ex)
             {
+                // A process that failed to start is unregistered here, so no later cancel or pause
+                // finds it.
+                _activeDownloads.Remove(item);
                 // Remove both checks and clears the mark, so a cancel is reported exactly once.
                 bool wasCanceled = _canceledDownloads.Remove(item);
                 // A pause kills the process on purpose, so a paused item is no failure.
@@ -826,7 +829,7 @@ namespace YTDDownloader
         /// </summary>
         private async Task<string> RunYtDlpAsync(string arguments)
         {
-            var process = new Process
+            using var process = new Process
             {
                 StartInfo = new ProcessStartInfo
                 {
