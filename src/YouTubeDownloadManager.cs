@@ -411,7 +411,6 @@ namespace YTDDownloader
 
                     Console.WriteLine(json["thumbnails"]?.ToString());
 
-                    // IMPROVED THUMBNAIL SELECTION
                     videoInfo.Thumbnail = GetBestThumbnail(json["thumbnails"]) ??
                                         json["thumbnail"]?.ToString() ?? "/Assets/default.png";
 
@@ -688,7 +687,7 @@ namespace YTDDownloader
                 if (item.Status == DownloadStatus.Canceled || item.Status == DownloadStatus.Paused)
                     return;
 
-                // 1️⃣ Extract Duration (prefer FFmpeg total duration)
+                // Extract Duration (prefer FFmpeg total duration)
                 var durationPattern = @"Duration:\s(\d{2}:\d{2}:\d{2}\.\d{2})";
                 var durationMatch = Regex.Match(line, durationPattern);
 
@@ -702,7 +701,7 @@ namespace YTDDownloader
                                             .ToString(@"hh\:mm\:ss");
                 }
 
-                // 2️⃣ Extract FFmpeg conversion progress using time=
+                // Extract FFmpeg conversion progress using time=
                 var timePattern = @"time=(\d{2}:\d{2}:\d{2}\.\d{2})";
                 var timeMatch = Regex.Match(line, timePattern);
 
@@ -717,7 +716,7 @@ namespace YTDDownloader
                     item.Status = DownloadStatus.Converting;
                 }
 
-                // 3️⃣ Extract final output size from FFmpeg (format: size=    14122kB)
+                // Extract final output size from FFmpeg (format: size=    14122kB)
                 var sizePattern = @"size=\s*(\d+)kB";
                 var sizeMatch = Regex.Match(line, sizePattern);
 
@@ -733,7 +732,7 @@ namespace YTDDownloader
                     item.Status = DownloadStatus.Converting;
                 }
 
-                // 4️⃣ yt-dlp progress
+                // yt-dlp progress
                 var progressPattern = @"\[download\]\s+(\d+\.?\d*)%";
                 var match = Regex.Match(line, progressPattern);
 
@@ -743,7 +742,7 @@ namespace YTDDownloader
                     item.Status = DownloadStatus.Downloading;
                 }
 
-                // 5️⃣ Speed and ETA
+                // Speed and ETA
                 var speedPattern = @"of (.*?) at (.*?) ETA (.*)";
                 var speedMatch = Regex.Match(line, speedPattern);
 
@@ -754,7 +753,7 @@ namespace YTDDownloader
                     item.ETA = speedMatch.Groups[3].Value.Trim();
                 }
 
-                // 6️⃣ Destination file
+                // Destination file
                 var destPattern = @"\[download\] Destination: (.+)";
                 var destMatch = Regex.Match(line, destPattern);
 
@@ -775,7 +774,7 @@ namespace YTDDownloader
                     item.Progress = 100;
                 }
 
-                // 7️⃣ Completion detection
+                // Completion detection
                 if (line.Contains("[download] 100%") ||
                     line.Contains("has already been downloaded") ||
                     line.Contains("Download completed"))
