@@ -16,7 +16,7 @@ namespace YTDDownloader
     /// </summary>
     public class AppSettings
     {
-        public string DefaultFormat { get; set; } = "mp4 720p";
+        public string DefaultFormat { get; set; } = DefaultFormatValue;
         public string Theme { get; set; } = "System";
         /// <summary>
         /// The default comes from the constant so it cannot drift from the value that validation
