@@ -502,11 +502,11 @@ namespace YTDDownloader
                 var command = PrepareDownloadCommand(item.SelectedFormat, item.Url, item);
 
                 // Secure randomized background workspace to safely bypass locks and special characters
-                string hash = Guid.NewGuid().ToString();
+                string tempName = Guid.NewGuid().ToString();
                 string safeTitle = SafeFileName(SanitizeFileName(item.Title));
                 // The random GUID base name keeps the temp file free of title characters and lets
                 // the finished file be found by prefix. yt-dlp fills in %(ext)s.
-                string ytDlpTemplate = Path.Combine(AppPaths.TempPath, hash + ".%(ext)s");
+                string ytDlpTemplate = Path.Combine(AppPaths.TempPath, tempName + ".%(ext)s");
                 var arguments = $"{command.Command} -o \"{ytDlpTemplate}\" {QuoteArgument(item.Url)}";
                 string finalArgs = BuildCommandArguments(arguments);
                 LogAction?.Invoke($"yt-dlp command prepared for {item.Title}", "INFO");
@@ -559,8 +559,8 @@ namespace YTDDownloader
 
                 if (process.ExitCode == 0)
                 {
-                    // Locate the file by its unique hash prefix, skipping any lingering partial downloads
-                    string downloadedFile = Directory.GetFiles(AppPaths.TempPath, hash + ".*")
+                    // Locate the file by its unique temp name prefix, skipping any lingering partial downloads
+                    string downloadedFile = Directory.GetFiles(AppPaths.TempPath, tempName + ".*")
                                                      .FirstOrDefault(f => !f.EndsWith(".part"));
 
                     if (downloadedFile != null && File.Exists(downloadedFile))
