@@ -258,8 +258,7 @@ namespace YTDDownloader
         {
             try
             {
-                var userPath = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.UserProfile), "Downloads", "Free YT Downloader");
-                return userPath;
+                return Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.UserProfile), "Downloads", "Free YT Downloader");
             }
             catch
             {

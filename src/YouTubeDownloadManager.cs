@@ -722,9 +722,7 @@ namespace YTDDownloader
 
                 if (sizeMatch.Success)
                 {
-                    var sizeText = sizeMatch.Groups[1].Value;
-
-                    item.FileSize = sizeText + "kB";
+                    item.FileSize = sizeMatch.Groups[1].Value + "kB";
                 }
 
                 if (line.Trim().ToLower().Contains("extractaudio"))
@@ -1007,8 +1005,7 @@ namespace YTDDownloader
                     var url = bestThumb?["url"]?.ToString();
                     LogAction?.Invoke($"Selected thumbnail URL: {url}", "INFO");
                     // Remove query string
-                    url = new Uri(url).GetLeftPart(UriPartial.Path);
-                    return url;
+                    return new Uri(url).GetLeftPart(UriPartial.Path);
                 }
             }
             catch (Exception ex)
