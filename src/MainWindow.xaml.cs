@@ -206,7 +206,8 @@ namespace YTDDownloader
         private async void TestProxy_Click(object sender, RoutedEventArgs e)
         {
             if (string.IsNullOrWhiteSpace(UrlBox.Text)) return;
-            var arguments = $"--proxy \"{AppSettings.Current.ProxyUrl}\" --dump-json --flat-playlist \"{UrlBox.Text.Trim()}\"";
+            var arguments = $"--proxy {YouTubeDownloadManager.QuoteArgument(AppSettings.Current.ProxyUrl)} --dump-json --flat-playlist "
+                + YouTubeDownloadManager.QuoteArgument(UrlBox.Text.Trim());
             SetStatus(await _manager.TestProxyAsync(arguments) ? "Proxy test succeeded" : "Proxy test failed");
         }
 

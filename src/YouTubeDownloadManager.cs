@@ -137,7 +137,7 @@ namespace YTDDownloader
         /// run of n backslashes before a quote becomes 2n+1 backslashes followed by the quote.
         /// Example: a\"b becomes "a\\\"b".
         /// </summary>
-        private static string QuoteArgument(string value)
+        internal static string QuoteArgument(string value)
         {
             var quoted = new StringBuilder("\"");
             int backslashes = 0;
